@@ -6,6 +6,8 @@ using Android.Widget;
 using GaltaRo.Shared;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(GaltaRo.Shared.PinEntry), typeof(GaltaRo.iOS.PinEntryRenderer))]
+
 namespace GaltaRo.iOS
 {
     public class PinEntryRenderer : EntryRenderer
