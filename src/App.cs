@@ -136,13 +136,13 @@ namespace GaltaRo.Shared
         public static readonly string ApiKey = "YOUR_API_KEY";
 
         // URL of the service that brings mobile support         
-        public static string ApplicationMobileService = "api.eventservice.example";
+        public static string ApplicationMobileService = Environment.GetEnvironmentVariable("GALTARO_SERVICE_HOST") ?? "api.eventservice.example";
         /// <summary>
         /// The request URLs below are built from these fields once, when the class is initialised.
         /// Changing these fields later does not change the URLs.
         /// </summary>
-        public static int ApplicationMobileServicePort = 443;
-        public static string ApplicationMobileServiceScheme = "https";
+        public static int ApplicationMobileServicePort = int.Parse(Environment.GetEnvironmentVariable("GALTARO_SERVICE_PORT") ?? "443");
+        public static string ApplicationMobileServiceScheme = Environment.GetEnvironmentVariable("GALTARO_SERVICE_SCHEME") ?? "https";
         public static string ApplicationMobileServicePath = "/v1";
         public static string ApplicationMobileServiceAuthenticateURL = $"{ApplicationMobileServiceScheme}://{ApplicationMobileService}:{ApplicationMobileServicePort}{ApplicationMobileServicePath}/Autenticate";
         public static string ApplicationMobileServiceTeamURL = $"{ApplicationMobileServiceScheme}://{ApplicationMobileService}:{ApplicationMobileServicePort}{ApplicationMobileServicePath}/Teams";

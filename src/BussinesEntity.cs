@@ -11,6 +11,8 @@ namespace GaltaRo.Shared
 	{
 		TeamPhoto _photo = new TeamPhoto ();
 		ObservableCollection<TeamPhoto> _photoGallery = new ObservableCollection<TeamPhoto> ();
+		// The name is kept as stored: Client.Name adds a mark for active clients when read.
+		[JsonProperty ("Name")]
 		string _name;
 		int _activityid;
 
@@ -21,6 +23,7 @@ namespace GaltaRo.Shared
 
 		public abstract TeamPhoto AddPhoto (string filePath, string thumbnailPath, string tilePath, Location location);
 
+		[JsonIgnore]
 		public virtual string Name {
 			get { 
 				return _name; 

@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 using System.IO;
-using GaltaRo.Shared.Interfaces;
 
 namespace GaltaRo.Shared
 {
