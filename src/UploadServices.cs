@@ -74,7 +74,7 @@ namespace GaltaRo.Shared
                                                                         .Where(p => p.HiResSendedToServer == false || p.LoResSendedToServer == false)
                                                                         .ToList());
 
-                    cnt = userPhotoList.Count;
+                    cnt += userPhotoList.Count;
                 }
 
                 return cnt;
