@@ -16,6 +16,11 @@ namespace GaltaRo.Shared
 			ViewModel.FetchClientCommand.Execute (true);
 			Settings.Instance.AddClient (ViewModel.Client);
 
+			expireMenuOption = new MenuListItem () { Id = 2, IconSource = "expire", Title = "Activiteit afsluiten", Cmd = new Command (async () => {
+				await CloseProject ();
+			}) };
+			ViewModel.MenuItems.Add (expireMenuOption);
+
 			SetupPageInterface ();
 		}
 

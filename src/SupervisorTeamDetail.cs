@@ -23,6 +23,10 @@ namespace GaltaRo.Shared
 			ViewModel.Client = client;
 
 			SetupPageInterface();
+
+			// The map exists now, so a fetched location can move it.
+			ViewModel.PropertyChanged += OnPropertyChanged;
+			ViewModel.FetchTeamLocationCommand.Execute(true);
 		}
 
 		/// <summary>
