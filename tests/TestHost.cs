@@ -142,17 +142,25 @@ namespace GaltaRo.Tests
             return null;
         }
 
+        /// <summary>
+        /// Runs what a user does on the main thread, as a tap would, on the next Run.
+        /// </summary>
+        public static void OnMain(Action action)
+        {
+            PhoneHost.BeginInvokeOnMainThread(action);
+        }
+
         public static void Tap(Page page, string buttonText)
         {
             var button = Find<Button>(page, b => b.Text == buttonText);
             Assert.NotNull(button);
-            ((IButtonController)button).SendClicked();
+            OnMain(() => ((IButtonController)button).SendClicked());
         }
 
         public static void Menu(Page page, string title)
         {
             var items = (System.Collections.Generic.IEnumerable<MenuListItem>)page.BindingContext.GetType().GetProperty("MenuItems").GetValue(page.BindingContext);
-            items.First(m => m.Title == title).Cmd.Execute(null);
+            OnMain(() => items.First(m => m.Title == title).Cmd.Execute(null));
         }
     }
 }
