@@ -157,6 +157,11 @@ namespace GaltaRo.Tests
             OnMain(() => ((IButtonController)button).SendClicked());
         }
 
+        public static void TapView(View view)
+        {
+            OnMain(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
+        }
+
         public static void Menu(Page page, string title)
         {
             var items = (System.Collections.Generic.IEnumerable<MenuListItem>)page.BindingContext.GetType().GetProperty("MenuItems").GetValue(page.BindingContext);
