@@ -95,17 +95,17 @@ namespace GaltaRo.Shared
         }
 
         /// <summary>
-        /// Takes a camera photo, adds it to the entity as its own Photo and sends the low
-        /// resolution. Returns null when no photo was taken; run it through RunServiceCall.
+        /// Takes a camera photo, adds it to the entity as its own Photo, sends the low resolution
+        /// and marks it on the service as the entity's photo. Run it through RunServiceCall.
         /// </summary>
-        protected async Task<TeamPhoto> MakeEntityPhoto(BussinesEntity entity)
+        protected async Task MakeEntityPhoto(BussinesEntity entity, Func<TeamPhoto, Task<bool>> markPhoto)
         {
             try
             {
                 var destPath = await CameraService.TakePhoto();
                 if (destPath == null)
                 {
-                    return null;
+                    return;
                 }
 
                 var thumbnailPath = PhotoAlbumServices.Instance.CreateThumbnailPhoto(destPath);
@@ -118,7 +118,7 @@ namespace GaltaRo.Shared
 
                 photo.PhotoId = await PhotoAlbumServices.Instance.SendPhoto(entity.ActivityId, photo, PHOTO_RESOLUTION.LoRes);
                 Settings.Instance.Save();
-                return photo;
+                await markPhoto(photo);
             }
             catch (NoCameraException)
             {

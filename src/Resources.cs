@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Xamarin.Forms;
 
@@ -45,17 +43,6 @@ namespace GaltaRo.Shared
     {
         public ThemedNavigationPage(Page root) : base(root)
         {
-        }
-    }
-
-    /// <summary>
-    /// Stand-in for the analytics service: the event goes to the debug log only.
-    /// </summary>
-    public static class InsightsManager
-    {
-        public static void Track(string trackIdentifier, Dictionary<string, string> table = null)
-        {
-            Debug.WriteLine($"Track {trackIdentifier} {(table == null ? "" : string.Join(", ", table))}");
         }
     }
 }

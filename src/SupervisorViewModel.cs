@@ -163,14 +163,7 @@ namespace GaltaRo.Shared
         {
             get
             {
-                return makeCustomerPhotoCommand ?? (makeCustomerPhotoCommand = new Command(async () => await RunServiceCall(async () =>
-                {
-                    var photo = await MakeEntityPhoto(Client);
-                    if (photo != null)
-                    {
-                        await UsermodelServices.Instance.MarkClientFoto(photo);
-                    }
-                })));
+                return makeCustomerPhotoCommand ?? (makeCustomerPhotoCommand = new Command(async () => await RunServiceCall(() => MakeEntityPhoto(Client, UsermodelServices.Instance.MarkClientFoto))));
             }
         }
 
@@ -180,14 +173,7 @@ namespace GaltaRo.Shared
         {
             get
             {
-                return makeTeamPhotoCommand ?? (makeTeamPhotoCommand = new Command(async () => await RunServiceCall(async () =>
-                {
-                    var photo = await MakeEntityPhoto(Team);
-                    if (photo != null)
-                    {
-                        await TeamsServices.Instance.MarkTeamFoto(photo);
-                    }
-                })));
+                return makeTeamPhotoCommand ?? (makeTeamPhotoCommand = new Command(async () => await RunServiceCall(() => MakeEntityPhoto(Team, TeamsServices.Instance.MarkTeamFoto))));
             }
         }
 

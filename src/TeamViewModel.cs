@@ -103,14 +103,7 @@ namespace GaltaRo.Shared
         {
             get
             {
-                return makeTeamPhotoCommand ?? (makeTeamPhotoCommand = new Command(async () => await RunServiceCall(async () =>
-                {
-                    var photo = await MakeEntityPhoto(Team);
-                    if (photo != null)
-                    {
-                        await TeamsServices.Instance.MarkTeamFoto(photo);
-                    }
-                })));
+                return makeTeamPhotoCommand ?? (makeTeamPhotoCommand = new Command(async () => await RunServiceCall(() => MakeEntityPhoto(Team, TeamsServices.Instance.MarkTeamFoto))));
             }
         }
 

@@ -96,11 +96,18 @@ namespace GaltaRo.Tests
             return JsonNode.Parse(File.ReadAllText(DataFile))[table].AsArray();
         }
 
+        static App _app;
+
+        /// <summary>
+        /// Starts the app as the phone does. The one before is sent to sleep, which ends its
+        /// sign-in subscriptions, as only one app runs on a phone.
+        /// </summary>
         public static App StartApp()
         {
-            var app = new App();
-            app.SendStart();
-            return app;
+            _app?.SendSleep();
+            _app = new App();
+            _app.SendStart();
+            return _app;
         }
 
         public static bool Run(Func<bool> until, int seconds = 20)
