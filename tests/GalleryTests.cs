@@ -66,6 +66,8 @@ namespace GaltaRo.Tests
             Assert.True(TestHost.Run(() => grid.Children.Count == 1 && TestHost.Data("photos").SingleOrDefault()?["files"].AsObject().Count == 2));
 
             CrossConnectivity.Current.Connection = ConnectionType.Cellular;
+            // The switch starts an upload of waiting thumbnails (none here); let it end first.
+            TestHost.Run(() => false, 1);
             TestHost.Tap(gallery, "Maak een foto");
             Assert.True(TestHost.Run(() => grid.Children.Count == 2 && TestHost.Data("photos").Count == 2));
             TestHost.Run(() => false, 1);

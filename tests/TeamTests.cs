@@ -51,7 +51,7 @@ namespace GaltaRo.Tests
 
                 TestHost.Tap(settings, "Opslaan");
                 var page = TestHost.Shown<TeamDetailPage>();
-                Assert.True(TestHost.Run(() => (string)TestHost.Data("teams")[0]["naam"] == "De Winnaars"));
+                Assert.True(TestHost.Run(() => (string)TestHost.Data("teams")[0]["naam"] == "De Winnaars" && TestHost.Data("locations").Count == 1));
                 Assert.Equal(52.37, (double)TestHost.Data("locations").Single()["lat"]);
 
                 TestHost.Tap(page, "Maak een foto");
