@@ -41,7 +41,11 @@ namespace GaltaRo.Tests
             Settings.Instance.Team = new Team { TeamId = 1, ActivityId = 1001, Name = "Team 1" };
             TestHost.SignedIn("1001");
             TestHost.Tap(TestHost.Shown<TeamDetailPage>(), "Fotogalerij");
-            return TestHost.Shown<PhotoGallery>();
+            var gallery = TestHost.Shown<PhotoGallery>();
+            // The album is fetched while busy; a user's taps come after it.
+            Assert.True(TestHost.Run(() => gallery.ViewModel.IsBusy));
+            Assert.True(TestHost.Run(() => !gallery.ViewModel.IsBusy));
+            return gallery;
         }
 
         [Fact]

@@ -54,6 +54,8 @@ namespace GaltaRo.Tests
         public static void Reset(Action<JsonNode> edit = null)
         {
             Ensure();
+            // What the test before left running ends first, against its own phone and service.
+            PhoneHost.RunUntilIdle(TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(5));
             _service?.StopAsync().GetAwaiter().GetResult();
             _service = null;
             if (Directory.Exists(Path.GetDirectoryName(DataFile)))
