@@ -65,7 +65,7 @@ namespace GaltaRo.Host
                 Environment.SetEnvironmentVariable("HOME", AppFolder);
                 Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", AppFolder);
 
-                Device.PlatformServices = new PlatformServices(AppFolder);
+                Device.PlatformServices = new PlatformServices();
                 Device.Info = new PhoneDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();

@@ -16,12 +16,6 @@ namespace GaltaRo.Host
     public sealed class PlatformServices : IPlatformServices
     {
         static readonly HttpClient Http = new HttpClient();
-        readonly string _appFolder;
-
-        public PlatformServices(string appFolder)
-        {
-            _appFolder = appFolder;
-        }
 
         public bool IsInvokeRequired => PhoneHost.IsInvokeRequired;
 
@@ -77,8 +71,8 @@ namespace GaltaRo.Host
             return await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() =>
-            new FolderStorage(Path.Combine(_appFolder, ".isolated-storage"));
+        /// <summary>Application.Properties are not saved on this host.</summary>
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
         public void OpenUriAction(Uri uri) => PhoneHost.OpenUri(uri);
 
