@@ -62,7 +62,9 @@ namespace GaltaRo.Tests
             Settings.Instance.Team.AddPhoto("a.jpg", "a_thumbnail.jpg", "a_tile.jpg", Location.DefaultLocation);
             Settings.Instance.Save();
 
+            // Read back and saved again, as each start does: the client's name must not change.
             TestHost.Restart();
+            Settings.Instance.Save();
             TestHost.Restart();
 
             Assert.False(Settings.Instance.User.IsSupervisor);
