@@ -16,6 +16,7 @@ namespace GaltaRo.Shared
 			ViewModel.FetchTeamItemsCommand.Execute(true);
 
 			SetupUserInterface();
+			ShowToolbar();
 		}
 
 		private void ShowToolbar()

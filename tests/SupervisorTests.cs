@@ -96,6 +96,11 @@ namespace GaltaRo.Tests
             Assert.True(TestHost.Run(() => teams.ViewModel.Teams.Count == 2 && !teams.ViewModel.IsBusy));
             Assert.Equal("Team 2", (string)TestHost.Data("teams")[1]["naam"]);
 
+            Assert.Equal(new[] { "...", "Toevoegen" }, teams.ToolbarItems.Select(t => t.Text));
+            TestHost.OnMain(() => ((IMenuItemController)teams.ToolbarItems[1]).Activate());
+            Assert.True(TestHost.Run(() => teams.ViewModel.Teams.Count == 3 && !teams.ViewModel.IsBusy));
+            Assert.Equal("Team 3", (string)TestHost.Data("teams")[2]["naam"]);
+
             TestHost.OnMain(() => TestHost.Find<ListView>(teams).NotifyRowTapped(0));
             var map = TestHost.Find<Map>(TestHost.Shown<SupervisorTeamDetail>());
             Assert.True(TestHost.Run(() => map.Pins.Count == 1 && map.Pins[0].Label == "Team 1"));
