@@ -30,6 +30,12 @@ namespace GaltaRo.Shared
         }
 
         /// <summary>
+        /// A client's photos follow that client's own closed state, as the supervisor's pages do;
+        /// a team's follow the flag of the service's answers.
+        /// </summary>
+        public override bool IsExpired => (GenericEntity as Client)?.IsExpired ?? base.IsExpired;
+
+        /// <summary>
         /// Gets or sets the album.
         /// </summary>
         /// <value>The album.</value>

@@ -120,6 +120,35 @@ namespace GaltaRo.Tests
             Assert.Contains("Weet u het zeker?: Weet u zeker dat u de activiteit wilt afsluiten?", PhoneHost.Alerts);
             Assert.True((bool)TestHost.Data("activities")[0]["expired"]);
             Assert.True(TestHost.Find<Button>(page, b => b.Text == "Fotogalerij").IsVisible);
+            TestHost.OnMain(() => page.ViewModel.MakeEventPhotoCommand.Execute(null));
+            TestHost.Tap(page, "Fotogalerij");
+            var gallery = TestHost.Shown<PhotoGallery>();
+            Assert.True(TestHost.Run(() => !gallery.ViewModel.IsBusy));
+            Assert.False(TestHost.Find<Button>(gallery, b => b.Text == "Maak een foto").IsVisible);
+
+            // The other client of today is still open and takes photos for its own activity.
+            var main = (SupervisorMainPage)page.Navigation.NavigationStack[0];
+            var clients = main.ViewModel.Clients;
+            TestHost.OnMain(() => page.Navigation.PopToRootAsync());
+            Assert.True(TestHost.Run(() => main.ViewModel.Clients != clients && main.ViewModel.IsNotRemoteRefresh && !main.ViewModel.IsBusy));
+            TestHost.OnMain(() => TestHost.Find<ListView>(main).NotifyRowTapped(1));
+            var other = TestHost.Shown<SupervisorClientPage>();
+            Assert.Equal(1002, other.ViewModel.Client.ActivityId);
+            CrossMedia.Current.PhotoLibraryFolder = Path.Combine(TestHost.AppFolder, "..", "library");
+            Directory.CreateDirectory(CrossMedia.Current.PhotoLibraryFolder);
+            Jpeg(Path.Combine(CrossMedia.Current.PhotoLibraryFolder, "uitje.jpg"));
+            try
+            {
+                TestHost.Tap(other, "Maak een foto");
+                TestHost.Tap(other, "Kies foto uit album");
+                Assert.True(TestHost.Run(() => TestHost.Data("photos").Count == 2 && !other.ViewModel.IsBusy));
+            }
+            finally
+            {
+                CrossMedia.Current.PhotoLibraryFolder = null;
+            }
+            Assert.All(TestHost.Data("photos"), p => Assert.Equal(1002, (int)p["activiteit_id"]));
+            Assert.Empty(page.ViewModel.Client.PhotoGallery);
 
             TestHost.Tap(page, "Her-openen");
             Assert.True(TestHost.Run(() => !reOpen.IsVisible));
