@@ -26,6 +26,25 @@ namespace GaltaRo.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the picks with one photo in the phone's library.
+        /// </summary>
+        static void WithLibraryPhoto(System.Action pick)
+        {
+            var library = Path.Combine(TestHost.AppFolder, "..", "library");
+            Directory.CreateDirectory(library);
+            Jpeg(Path.Combine(library, "uitje.jpg"));
+            CrossMedia.Current.PhotoLibraryFolder = library;
+            try
+            {
+                pick();
+            }
+            finally
+            {
+                CrossMedia.Current.PhotoLibraryFolder = null;
+            }
+        }
+
         static SupervisorClientPage ContosoPage()
         {
             TestHost.SignedIn("7001");
@@ -68,20 +87,12 @@ namespace GaltaRo.Tests
             Assert.True(TestHost.Run(() => (int)TestHost.Data("activities")[0]["foto_id"] != 0));
             Assert.Equal(page.ViewModel.Client.Photo.PhotoId, (int)TestHost.Data("activities")[0]["foto_id"]);
 
-            var library = Path.Combine(TestHost.AppFolder, "..", "library");
-            Directory.CreateDirectory(library);
-            Jpeg(Path.Combine(library, "uitje.jpg"));
-            CrossMedia.Current.PhotoLibraryFolder = library;
-            try
+            WithLibraryPhoto(() =>
             {
                 TestHost.Tap(page, "Kies foto uit album");
                 Assert.True(TestHost.Run(() => TestHost.Data("photos").Count == 2));
                 Assert.Equal(2, page.ViewModel.Client.PhotoGallery.Count);
-            }
-            finally
-            {
-                CrossMedia.Current.PhotoLibraryFolder = null;
-            }
+            });
         }
 
         [Fact]
@@ -134,19 +145,12 @@ namespace GaltaRo.Tests
             TestHost.OnMain(() => TestHost.Find<ListView>(main).NotifyRowTapped(1));
             var other = TestHost.Shown<SupervisorClientPage>();
             Assert.Equal(1002, other.ViewModel.Client.ActivityId);
-            CrossMedia.Current.PhotoLibraryFolder = Path.Combine(TestHost.AppFolder, "..", "library");
-            Directory.CreateDirectory(CrossMedia.Current.PhotoLibraryFolder);
-            Jpeg(Path.Combine(CrossMedia.Current.PhotoLibraryFolder, "uitje.jpg"));
-            try
+            WithLibraryPhoto(() =>
             {
                 TestHost.Tap(other, "Maak een foto");
                 TestHost.Tap(other, "Kies foto uit album");
                 Assert.True(TestHost.Run(() => TestHost.Data("photos").Count == 2 && !other.ViewModel.IsBusy));
-            }
-            finally
-            {
-                CrossMedia.Current.PhotoLibraryFolder = null;
-            }
+            });
             Assert.All(TestHost.Data("photos"), p => Assert.Equal(1002, (int)p["activiteit_id"]));
             Assert.Empty(page.ViewModel.Client.PhotoGallery);
 
