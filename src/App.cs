@@ -74,9 +74,9 @@ namespace GaltaRo.Shared
             }
             UsermodelServices.Instance.Login(Settings.Instance.User.Code).ContinueWith(a => 
 			{
-                // IsCompleted is also true for a faulted task, and then a.Result throws inside the
-                // continuation, so no message is sent.
-                if (a.IsCompleted)
+                // Only a login that ran to completion has a result; a faulted or cancelled one
+                // counts as a failed login.
+                if (a.Status == System.Threading.Tasks.TaskStatus.RanToCompletion)
                 {
                     Settings.Instance.User = a.Result;
                     Settings.Instance.Save();

@@ -235,11 +235,10 @@ namespace GaltaRo.Shared
 
                                     var photoid = (Int32)original.GetValue("foto_id");
                                     var teamid = (Int32)original.GetValue("team_id");
-                                    // Parsing with the "en" culture reads "52.37" as 52.37. A
-                                    // locale that uses a comma for decimals would read the point
-                                    // as a group separator.
-                                    double lat = Convert.ToDouble(original.GetValue("lat").ToString(), EnglishCulture);
-                                    double lon = Convert.ToDouble(original.GetValue("long").ToString(), EnglishCulture);
+                                    // A number is taken as it is; text such as "52.37" is read
+                                    // with the "en" culture, whatever the phone's locale.
+                                    double lat = Convert.ToDouble(((JValue)original.GetValue("lat")).Value, EnglishCulture);
+                                    double lon = Convert.ToDouble(((JValue)original.GetValue("long")).Value, EnglishCulture);
                                     // The timestamp is the moment of listing, not when the photo
                                     // was taken. Listed photos are marked as having their low
                                     // resolution on the server and not the high one.

@@ -452,11 +452,10 @@ namespace GaltaRo.Shared
                     {
                         var coordinaat = (JObject) team2;
 
-                        // The coordinates are parsed with the same "en" culture they are sent in.
-                        // Parsing "52.37" with a comma-decimal culture would read the number
-                        // differently.
-                        var lat = Convert.ToDouble(coordinaat.GetValue("lat").ToString(), EnglishCulture);
-                        var longitude = Convert.ToDouble(coordinaat.GetValue("long").ToString(), EnglishCulture);
+                        // A number is taken as it is; text is parsed with the same "en" culture
+                        // the coordinates are sent in, whatever the phone's locale.
+                        var lat = Convert.ToDouble(((JValue)coordinaat.GetValue("lat")).Value, EnglishCulture);
+                        var longitude = Convert.ToDouble(((JValue)coordinaat.GetValue("long")).Value, EnglishCulture);
 
                         // The timestamp is the local time the response was read, not a time
                         // supplied by the service.

@@ -53,6 +53,14 @@ namespace GaltaRo.Tests
             TestHost.SignedIn("9999");
             TestHost.Shown<LoginPage>();
             Assert.Null(Settings.Instance.User);
+
+            // A sign-in answer that cannot be read fails the sign-in as well.
+            TestHost.Reset();
+            using (TestHost.AnswerWithAPortalPage())
+            {
+                TestHost.SignedIn("7001");
+                TestHost.Shown<LoginPage>();
+            }
         }
 
         [Fact]

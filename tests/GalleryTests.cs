@@ -82,14 +82,18 @@ namespace GaltaRo.Tests
         public void ATappedTileShowsThePhotoAtItsPlaceAndAReportReachesTheService()
         {
             TestHost.Reset(data => PhotosOnTheService(data, 2));
-            var grid = TestHost.Find<GridView>(TeamGallery());
-            Assert.True(TestHost.Run(() => grid.Children.Count == 2));
+            PhotoDetail detail = null;
+            TestHost.OnADutchPhone(() =>
+            {
+                var grid = TestHost.Find<GridView>(TeamGallery());
+                Assert.True(TestHost.Run(() => grid.Children.Count == 2));
 
-            TestHost.TapView(grid.Children[0]);
-            var detail = TestHost.Shown<PhotoDetail>();
-            var pin = TestHost.Find<Map>(detail).Pins.Last();
-            Assert.Equal(2, detail.ViewModel.AlbumPhoto.PhotoId);
-            Assert.Equal(new Position(52.02, 5.0), pin.Position);
+                TestHost.TapView(grid.Children[0]);
+                detail = TestHost.Shown<PhotoDetail>();
+                var pin = TestHost.Find<Map>(detail).Pins.Last();
+                Assert.Equal(2, detail.ViewModel.AlbumPhoto.PhotoId);
+                Assert.Equal(new Position(52.02, 5.0), pin.Position);
+            });
 
             TestHost.TapView(TestHost.Find<Image>(detail, i => i.GestureRecognizers.Count == 1 && i.Source is FileImageSource f && f.File == "report_icon"));
             var report = TestHost.Shown<ReportPage>();

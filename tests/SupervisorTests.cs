@@ -112,10 +112,13 @@ namespace GaltaRo.Tests
             Assert.True(TestHost.Run(() => teams.ViewModel.Teams.Count == 3 && !teams.ViewModel.IsBusy));
             Assert.Equal("Team 3", (string)TestHost.Data("teams")[2]["naam"]);
 
-            TestHost.OnMain(() => TestHost.Find<ListView>(teams).NotifyRowTapped(0));
-            var map = TestHost.Find<Map>(TestHost.Shown<SupervisorTeamDetail>());
-            Assert.True(TestHost.Run(() => map.Pins.Count == 1 && map.Pins[0].Label == "Team 1"));
-            Assert.Equal(new Position(52.5, 4.5), map.Pins.Single().Position);
+            TestHost.OnADutchPhone(() =>
+            {
+                TestHost.OnMain(() => TestHost.Find<ListView>(teams).NotifyRowTapped(0));
+                var map = TestHost.Find<Map>(TestHost.Shown<SupervisorTeamDetail>());
+                Assert.True(TestHost.Run(() => map.Pins.Count == 1 && map.Pins[0].Label == "Team 1"));
+                Assert.Equal(new Position(52.5, 4.5), map.Pins.Single().Position);
+            });
         }
 
         [Fact]

@@ -80,6 +80,30 @@ namespace GaltaRo.Tests
         }
 
         /// <summary>
+        /// Stops the service and answers every request on its address with a page that is not the
+        /// service's JSON, as a Wi-Fi portal does, until closed; the next Reset starts it again.
+        /// </summary>
+        public static HttpListener AnswerWithAPortalPage()
+        {
+            _service.StopAsync().GetAwaiter().GetResult();
+            _service = null;
+            var listener = new HttpListener();
+            listener.Prefixes.Add(_url + "/");
+            listener.Start();
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.ContentType = "text/html";
+                    await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes("<html>Log in op het gastennetwerk</html>"));
+                    context.Response.Close();
+                }
+            });
+            return listener;
+        }
+
+        /// <summary>
         /// Forgets what the app holds in memory, so the next use reads Settings from disk again.
         /// </summary>
         public static void Restart()
@@ -110,6 +134,24 @@ namespace GaltaRo.Tests
             _app = new App();
             _app.SendStart();
             return _app;
+        }
+
+        /// <summary>
+        /// Runs steps on a phone set to Dutch, which writes 52,37 where English writes 52.37.
+        /// </summary>
+        public static void OnADutchPhone(Action steps)
+        {
+            var before = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("nl-NL");
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = before;
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         public static bool Run(Func<bool> until, int seconds = 20)
