@@ -245,8 +245,8 @@ namespace GaltaRo.Shared
     }
 
     /// <summary>
-    /// A photo with PhotoId 0 equals nothing, not even itself; otherwise equality is by PhotoId
-    /// alone, which matches GetHashCode.
+    /// A photo with PhotoId 0 equals only itself; otherwise equality is by PhotoId alone, which
+    /// matches GetHashCode.
     /// </summary>
     public override bool Equals(object obj)
     {
@@ -259,7 +259,7 @@ namespace GaltaRo.Shared
 
       if (PhotoId == 0 || item.PhotoId == 0)
       {
-        return false;
+        return ReferenceEquals(this, item);
       }
 
       if (PhotoId == item.PhotoId)
@@ -274,8 +274,7 @@ namespace GaltaRo.Shared
     #endregion
     #region Public methods.
     /// <summary>
-    /// Returns 0 only for equal non-zero PhotoIds; every other pair gives -1 or 1, so this does not
-    /// sort by PhotoId.
+    /// Orders by PhotoId, so photos not yet on the service (PhotoId 0) come first.
     /// </summary>
     public int CompareTo(Object obj)
     {
@@ -288,7 +287,7 @@ namespace GaltaRo.Shared
 
       if (PhotoId == 0 || item.PhotoId == 0)
       {
-        return -1;
+        return PhotoId.CompareTo(item.PhotoId);
       }
 
       if (PhotoId == item.PhotoId)
@@ -297,7 +296,7 @@ namespace GaltaRo.Shared
       }
       else
       {
-        return 1;
+        return PhotoId.CompareTo(item.PhotoId);
       }
     }
     #endregion

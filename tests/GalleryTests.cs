@@ -79,6 +79,20 @@ namespace GaltaRo.Tests
         }
 
         [Fact]
+        public void PhotosSortByTheirIdAndANewPhotoIsFoundInItsGallery()
+        {
+            var photos = new[] { 3, 1, 0, 2 }.Select(id => new TeamPhoto { PhotoId = id }).ToList();
+            photos.Sort();
+            Assert.Equal(new[] { 0, 1, 2, 3 }, photos.Select(p => p.PhotoId));
+
+            var team = new Team { TeamId = 1, ActivityId = 1001 };
+            var taken = team.AddPhoto("a.jpg", "a_thumbnail.jpg", "a_tile.jpg", Location.DefaultLocation);
+            team.AddPhoto("b.jpg", "b_thumbnail.jpg", "b_tile.jpg", Location.DefaultLocation);
+            Assert.Equal(0, team.PhotoGallery.IndexOf(taken));
+            Assert.True(team.PhotoGallery.Remove(taken));
+        }
+
+        [Fact]
         public void ATappedTileShowsThePhotoAtItsPlaceAndAReportReachesTheService()
         {
             TestHost.Reset(data => PhotosOnTheService(data, 2));
