@@ -75,6 +75,8 @@ namespace GaltaRo.Shared
                                                                         .ToList());
 
                     cnt += userPhotoList.Count;
+                    // Anyone but a supervisor has one team gallery, whatever the number of clients.
+                    if (Settings.Instance.User.IsSupervisor == false) break;
                 }
 
                 return cnt;
@@ -225,18 +227,23 @@ namespace GaltaRo.Shared
 
                         index++;
                     }
+                    // The team gallery goes out once, as NumberOfPhotos counts it.
+                    if (Settings.Instance.User.IsSupervisor == false) break;
                 }
                 
-                // The sent flags are persisted once, after all clients. An escaping exception
-                // skips this save and END_UPLOAD, so subscribers then see START_UPLOAD without
-                // END_UPLOAD.
+                // The sent flags are persisted once, after all clients; an escaping exception
+                // saves them and sends END_UPLOAD in the catch below.
                 Settings.Instance.Save();
 
                 MessagingCenter.Send(this, END_UPLOAD);
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                errMsg = ex.Message;
+                errors++;
+                Settings.Instance.Save();
+                MessagingCenter.Send(this, END_UPLOAD);
                 return false;
             }
             finally

@@ -79,6 +79,28 @@ namespace GaltaRo.Tests
         }
 
         [Fact]
+        public void ATeamMembersPhotoGoesOutOnceWhateverTheNumberOfClients()
+        {
+            TestHost.Reset();
+            Settings.Instance.Team = new Team { TeamId = 1, ActivityId = 1001, Name = "Team 1" };
+            TestHost.SignedIn("1001");
+            var page = TestHost.Shown<TeamDetailPage>();
+            Assert.True(TestHost.Run(() => Settings.Instance.Clients.Count == 1 && !page.ViewModel.IsBusy));
+            // A client of an earlier outing is still stored.
+            Settings.Instance.AddClient(new Client { RelationId = 502, ActivityId = 1002 });
+            var path = CameraService.TakePhoto().Result;
+            Settings.Instance.Team.AddPhoto(path, PhotoAlbumServices.Instance.CreateThumbnailPhoto(path), PhotoAlbumServices.Instance.CreateTilePhoto(path), Location.DefaultLocation);
+            var progress = new System.Collections.Generic.List<string>();
+            MessagingCenter.Subscribe<UploadServices>(progress, UploadServices.UPDATE_PROGRESS, s => progress.Add($"{s.Index} van {s.Count}"));
+
+            CrossConnectivity.Current.Connection = ConnectionType.Cellular;
+            Assert.True(TestHost.Run(() => TestHost.Data("photos").Count == 1));
+            TestHost.Run(() => !UploadServices.Instance.IsUploading);
+            MessagingCenter.Unsubscribe<UploadServices>(progress, UploadServices.UPDATE_PROGRESS);
+            Assert.Equal(new[] { "1 van 1" }, progress);
+        }
+
+        [Fact]
         public void TheStopwatchCountsLapsStopsAndResets()
         {
             TestHost.Reset();
