@@ -75,7 +75,7 @@ namespace GaltaRo.Shared
 						hiResPhoto.Location = photo.Location;
 						hiResPhoto.TeamId = photo.TeamId;
 						hiResPhoto.ActivityId = ActivityId;
-						hiResPhoto.TeamName = Name;
+						hiResPhoto.TeamName = _name;
 
 						PhotoGallery.Insert (0, hiResPhoto);
 					}

@@ -65,7 +65,7 @@ namespace GaltaRo.Shared
 				ThumbnailPath = Path.GetFileName (thumbnailPath),
 				TitlePath = Path.GetFileName (tilePath),
 				Location = location,
-				TeamName = Name,
+				TeamName = base.Name,
 				TeamId = ActivityId,
 				ActivityId = ActivityId
 			};

@@ -92,6 +92,7 @@ namespace GaltaRo.Tests
                 TestHost.Tap(page, "Kies foto uit album");
                 Assert.True(TestHost.Run(() => TestHost.Data("photos").Count == 2));
                 Assert.Equal(2, page.ViewModel.Client.PhotoGallery.Count);
+                Assert.All(page.ViewModel.Client.PhotoGallery, p => Assert.Equal("Contoso BV", p.TeamName));
             });
         }
 
