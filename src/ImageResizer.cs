@@ -60,6 +60,7 @@ namespace GaltaRo.Shared
 
       if (oldImage == null)
       {
+        stream.Dispose();
         return null;
       }
 
@@ -78,6 +79,7 @@ namespace GaltaRo.Shared
       {
         scaledBitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, msOutput);
         scaledBitmap.Dispose();
+        oldImage.Dispose();
         System.GC.Collect();
         return msOutput.ToArray();
       }
