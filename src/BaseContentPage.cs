@@ -670,8 +670,8 @@ namespace GaltaRo.Shared
 
 			// Runs the upload with delete set and no "no photos" alert. Local files are wiped and
 			// the user logged out only when it returns true. An empty gallery also returns true,
-			// so logout then goes straight ahead.
-			var reply = await OnUploadPhotos (true, false);
+			// so logout then goes straight ahead; offline there is nothing to send, so no upload runs.
+			var reply = !result || await OnUploadPhotos (true, false);
 
 			if (reply) {
 				// Deletes only top-level files in BasePath and in its "galtaro" subfolder. Other

@@ -104,7 +104,7 @@ namespace GaltaRo.Tests
         }
 
         [Fact]
-        public void SignOutIsRefusedOfflineWhilePhotosWait()
+        public void SignOutOfflineIsRefusedOnlyWhilePhotosWait()
         {
             TestHost.Reset();
             TestHost.SignedIn("7001");
@@ -119,6 +119,12 @@ namespace GaltaRo.Tests
             TestHost.Run(() => false, 1);
             Assert.Same(page, PhoneHost.CurrentPage);
             Assert.NotNull(Settings.Instance.User);
+
+            // With no photo waiting, signing out offline goes ahead.
+            client.PhotoGallery.Clear();
+            TestHost.Menu(page, "Afmelden");
+            TestHost.Shown<LoginPage>();
+            Assert.Null(Settings.Instance.User);
         }
 
         [Fact]
