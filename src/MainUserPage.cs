@@ -18,9 +18,9 @@ namespace GaltaRo.Shared
             switch (args.PropertyName)
             {
                 case "Teams":
-                    // Exactly one team, or expired access, skips the choice and opens the first
-                    // team in list order. This runs each time the Teams property is raised.
-                    if (ViewModel.Teams.Count == 1 || ViewModel.IsExpired)
+                    // Exactly one team, or expired access with any team, skips the choice and
+                    // opens the first team in list order. This runs each time Teams is raised.
+                    if (ViewModel.Teams.Count == 1 || ViewModel.IsExpired && ViewModel.Teams.Count > 0)
                     {
                         var page = new TeamDetailPage(ViewModel.Teams[0]);
                         Navigation.PushAsync(page);

@@ -30,6 +30,20 @@ namespace GaltaRo.Tests
 
             TestHost.Shown<TeamSettingsPage>();
             Assert.Equal("Team 2", Settings.Instance.Team.Name);
+
+            // A closed activity without teams has none to open: the chooser stays, without an error.
+            TestHost.Reset(data => data["activities"][1]["expired"] = true);
+            TestHost.SignedIn("1002");
+            chooser = TestHost.Shown<MainUserPage>();
+            var errors = new System.Collections.Generic.List<Exception>();
+            MessagingCenter.Subscribe<BaseViewModel, Exception>(errors, Messages.ExceptionOccurred, (vm, e) => errors.Add(e));
+            Assert.True(TestHost.Run(() => chooser.ViewModel.IsExpired && !chooser.ViewModel.IsBusy));
+            var teams = chooser.ViewModel.Teams;
+            TestHost.OnMain(() => chooser.ViewModel.FetchTeamItemsCommand.Execute(null));
+            Assert.True(TestHost.Run(() => chooser.ViewModel.Teams != teams && !chooser.ViewModel.IsBusy));
+            MessagingCenter.Unsubscribe<BaseViewModel, Exception>(errors, Messages.ExceptionOccurred);
+            Assert.Empty(errors);
+            Assert.Same(chooser, PhoneHost.CurrentPage);
         }
 
         [Fact]
