@@ -144,13 +144,11 @@ namespace GaltaRo.Shared
                     // later failures are caught inside and never reach the caller.
                     Task task = new Task (async () => {
 
-                        // The thumbnail and tile are made before the try block, so an exception
-                        // here escapes the catch handlers, skips the finally save, and ends up in
-                        // the unobserved task.
-                        string thumbnailPath = PhotoAlbumServices.Instance.CreateThumbnailPhoto (destPath);
-                        string tilePath = PhotoAlbumServices.Instance.CreateTilePhoto (destPath);
-
                         try {
+                            // The lambda runs as async void, so the thumbnail and tile are made
+                            // inside the try: a failure is reported rather than thrown on the pool.
+                            string thumbnailPath = PhotoAlbumServices.Instance.CreateThumbnailPhoto (destPath);
+                            string tilePath = PhotoAlbumServices.Instance.CreateTilePhoto (destPath);
                             Location location;
                             try {
                                 location = await LocationService.GetLocation ();
@@ -163,8 +161,9 @@ namespace GaltaRo.Shared
                             // Store the path to the image file.
                             var photo = GenericEntity.AddPhoto (destPath, thumbnailPath,tilePath, location);
                             // The photo is added locally before any upload, so it stays in the
-                            // album and settings even if sending fails.
-                            Album.Add (photo);
+                            // album and settings even if sending fails. The album is the view's,
+                            // so it changes on the main thread.
+                            Device.BeginInvokeOnMainThread(() => Album.Add (photo));
 
                             // Let's try to send the photo directly.
                             int photoId = await PhotoAlbumServices.Instance.SendPhoto (GenericEntity.ActivityId, photo, PHOTO_RESOLUTION.LoRes);
@@ -245,13 +244,13 @@ namespace GaltaRo.Shared
                         // task, including both uploads.
                         using (new Busy(this))
                         {
-                            string thumbnailPath = PhotoAlbumServices.Instance.CreateThumbnailPhoto(destPath);
-                            string tilePath = PhotoAlbumServices.Instance.CreateTilePhoto(destPath);
                             // The default is set first, so a failed location lookup leaves it in
                             // place.
                             Location location = Location.DefaultLocation;
 
                             try {
+                                string thumbnailPath = PhotoAlbumServices.Instance.CreateThumbnailPhoto(destPath);
+                                string tilePath = PhotoAlbumServices.Instance.CreateTilePhoto(destPath);
                                 try {
                                     location = await LocationService.GetLocation();
                                 } catch (NetworkRechableException) {
@@ -260,7 +259,7 @@ namespace GaltaRo.Shared
 
                                 // Store the path to the image file.
                                 var photo = GenericEntity.AddPhoto(destPath, thumbnailPath, tilePath, location);
-                                Album.Add(photo);
+                                Device.BeginInvokeOnMainThread(() => Album.Add(photo));
 
                                 // Let's try to send the photo directly.
                                 int photoId = await PhotoAlbumServices.Instance.SendPhoto(GenericEntity.ActivityId, photo, PHOTO_RESOLUTION.LoRes);

@@ -65,9 +65,12 @@ namespace GaltaRo.Tests
             TestHost.Reset();
             var gallery = TeamGallery();
             var grid = TestHost.Find<GridView>(gallery);
+            var offMain = new System.Collections.Generic.List<bool>();
+            gallery.ViewModel.Album.CollectionChanged += (s, e) => offMain.Add(PhoneHost.IsInvokeRequired);
 
             TestHost.Tap(gallery, "Maak een foto");
             Assert.True(TestHost.Run(() => grid.Children.Count == 1 && TestHost.Data("photos").SingleOrDefault()?["files"].AsObject().Count == 2));
+            Assert.Equal(new[] { false }, offMain);
 
             CrossConnectivity.Current.Connection = ConnectionType.Cellular;
             // The switch starts an upload of waiting thumbnails (none here); let it end first.
