@@ -31,5 +31,23 @@ namespace GaltaRo.Shared
                 return !(bool)value;
             }
         }
+
+        /// <summary>
+        /// True only while every bound value is true, for a control that two states enable.
+        /// </summary>
+        public class AllTrueConverter : IMultiValueConverter
+        {
+            public static AllTrueConverter Instance = new AllTrueConverter();
+
+            public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+            {
+                return Array.TrueForAll(values, value => value is bool b && b);
+            }
+
+            public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+            {
+                throw new NotSupportedException();
+            }
+        }
     }
 }

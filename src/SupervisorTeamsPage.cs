@@ -112,8 +112,8 @@ namespace GaltaRo.Shared
 				Command = ViewModel.AddTeamCommand,
             };
 
-            addTeamButton.SetBinding(IsEnabledProperty, "IsNetworkReachable");
-			addTeamButton.SetBinding(IsEnabledProperty, "IsNotRemoteRefresh");
+            addTeamButton.SetBinding(IsEnabledProperty, new MultiBinding { Bindings = { new Binding("IsNetworkReachable"),
+				new Binding("IsNotRemoteRefresh") }, Converter = Converters.AllTrueConverter.Instance });
 
 			var buttonHolder = new StackLayout
 			{

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using GaltaRo.Host;
 using GaltaRo.Shared;
+using Plugin.Connectivity;
+using Plugin.Connectivity.Abstractions;
 using Plugin.Media;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -103,6 +105,13 @@ namespace GaltaRo.Tests
             TestHost.Tap(ContosoPage(), "Teams");
             var teams = TestHost.Shown<SupervisorTeamsPage>();
             Assert.True(TestHost.Run(() => teams.ViewModel.Teams.Count == 1 && teams.ViewModel.IsNotRemoteRefresh));
+
+            var add = TestHost.Find<Button>(teams, b => b.Text == "Team toevoegen");
+            CrossConnectivity.Current.Connection = null;
+            Assert.True(TestHost.Run(() => !teams.ViewModel.IsNetworkReachable));
+            Assert.False(add.IsEnabled);
+            CrossConnectivity.Current.Connection = ConnectionType.WiFi;
+            Assert.True(TestHost.Run(() => add.IsEnabled));
 
             TestHost.Tap(teams, "Team toevoegen");
             Assert.True(TestHost.Run(() => teams.ViewModel.Teams.Count == 2 && !teams.ViewModel.IsBusy));
