@@ -79,9 +79,6 @@ namespace GaltaRo.Shared
 		protected override async void OnAppearing ()
 		{
 			base.OnAppearing ();
-			// The reachability check is awaited before subscribing. A message sent during that
-			// wait is not received by this page.
-			ViewModel.IsNetworkReachable = await ConnectionServices.Instance.IsApiReachable ();
 
 			// Subscriptions live only while the page is visible and are removed in OnDisappearing.
 			// Only the foreground page reacts to errors, network changes and upload progress.
@@ -108,6 +105,10 @@ namespace GaltaRo.Shared
 			MessagingCenter.Subscribe<UploadServices>(this, UploadServices.START_UPLOAD, OnStartUpload);
 			MessagingCenter.Subscribe<UploadServices>(this, UploadServices.UPDATE_PROGRESS, OnProgressUpload);
 			MessagingCenter.Subscribe<UploadServices>(this, UploadServices.END_UPLOAD, OnEndUpload);
+
+			// The reachability check is awaited after subscribing, so a page that disappears
+			// meanwhile keeps no subscriptions.
+			ViewModel.IsNetworkReachable = await ConnectionServices.Instance.IsApiReachable ();
 		}
 
 		protected override void OnDisappearing ()

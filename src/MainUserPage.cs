@@ -69,7 +69,7 @@ namespace GaltaRo.Shared
             // again.
             listView.ItemSelected += (s, e) => listView.SelectedItem = null;
 
-            listView.ItemTapped += (s, e) =>
+            listView.ItemTapped += async (s, e) =>
             {
                 // IsBusy drops a second tap that arrives while a detail page is being pushed, so
                 // one tap pushes one page.
@@ -83,7 +83,7 @@ namespace GaltaRo.Shared
 
                 var detailPage = new TeamDetailPage(chosenTeam);
 
-                Navigation.PushAsync(detailPage);
+                await Navigation.PushAsync(detailPage);
 
                 listView.SelectedItem = null;
 

@@ -19,11 +19,10 @@ namespace GaltaRo.Shared
 
 		void SetupPageInterface()
 		{
-			// ShareUrl is appended without URL encoding, so a query string in it mixes into the
-			// sharer URL.
+			// ShareUrl is encoded, so a query string in it stays part of the shared link.
 			var wv = new WebViewer
 			{
-				Source = "https://m.facebook.com/sharer/sharer.php?u=" + ViewModel.Team.ShareUrl,
+				Source = "https://m.facebook.com/sharer/sharer.php?u=" + System.Uri.EscapeDataString(ViewModel.Team.ShareUrl),
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand
 			};

@@ -89,10 +89,9 @@ namespace GaltaRo.Shared
             {
                 return "00:00:00";
             }
-            else if (time.TotalSeconds > 86400)
+            else if (time.TotalSeconds >= 86400)
             {
-                // Over 86400 seconds the display is capped; exactly 24 hours falls through and
-                // formats as "00:00:00", since Hours wraps at a day.
+                // From 86400 seconds on the display is capped, since Hours wraps at a day.
                 return "24:00:00";
             }
             else

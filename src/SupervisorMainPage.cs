@@ -70,7 +70,7 @@ namespace GaltaRo.Shared
 				listView.SelectedItem = null;
 			};
 
-			listView.ItemTapped += (s, e) =>
+			listView.ItemTapped += async (s, e) =>
 			{
 				// Taps during a running operation are ignored, so fast repeated taps do not open
 				// the client page twice.
@@ -90,7 +90,7 @@ namespace GaltaRo.Shared
 
 					SupervisorClientPage supervisorClientPage = new SupervisorClientPage(client);
 
-					Navigation.PushAsync(supervisorClientPage);
+					await Navigation.PushAsync(supervisorClientPage);
 
 					listView.SelectedItem = null;
 				}

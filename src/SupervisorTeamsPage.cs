@@ -69,7 +69,7 @@ namespace GaltaRo.Shared
 				listView.SelectedItem = null;
 			};
 
-			listView.ItemTapped += (s, e) =>
+			listView.ItemTapped += async (s, e) =>
 			{
 				// The busy guard ignores taps while work is running, so fast repeated taps do not
 				// push several detail pages.
@@ -78,8 +78,7 @@ namespace GaltaRo.Shared
 					return;
 				}
 
-				// PushAsync is not awaited, so the busy scope ends as soon as the push has
-				// started.
+				// The push is awaited, so the busy scope ends once the page is shown.
 				using (new Busy(ViewModel))
 				{
 					Team team = e.Item as Team;
@@ -91,7 +90,7 @@ namespace GaltaRo.Shared
 
 					SupervisorTeamDetail supervisorTeamDetail = new SupervisorTeamDetail(ViewModel.Client, team);
 
-					Navigation.PushAsync(supervisorTeamDetail);
+					await Navigation.PushAsync(supervisorTeamDetail);
 
 					listView.SelectedItem = null;
 				}

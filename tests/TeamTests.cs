@@ -78,7 +78,7 @@ namespace GaltaRo.Tests
 
                 TestHost.Tap(page, "Share on Facebook");
                 var share = TestHost.Shown<SharePage>();
-                Assert.EndsWith("u=https://fotos.zomerdag-uitjes.example/album/1001", ((UrlWebViewSource)TestHost.Find<WebViewer>(share).Source).Url);
+                Assert.EndsWith("u=https%3A%2F%2Ffotos.zomerdag-uitjes.example%2Falbum%2F1001", ((UrlWebViewSource)TestHost.Find<WebViewer>(share).Source).Url);
             }
             finally
             {

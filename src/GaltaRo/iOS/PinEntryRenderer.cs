@@ -25,10 +25,10 @@ namespace GaltaRo.iOS
         {
             base.OnElementChanged(e);
 
-            if (e.NewElement != null)
+            if (e.NewElement != null && e.OldElement == null)
             {
-                // The handler is added on every element change with a new element and is never
-                // removed.
+                // The control stays with the renderer, so the handler is added once, at the first
+                // element; it reads the current Element.
                 Control.KeyPress += (sender, key) =>
                 {
                     // Handled stays false so the native control still processes the key and the
