@@ -20,16 +20,16 @@ namespace GaltaRo.Shared
     public DateTime StartDateTime { get; private set; }
     public ObservableCollection<double> Laps { get; set; } = new ObservableCollection<double>();
     public bool Started { get; set; }
-    public double StartSeconds { get; set; }
-    private double remainTime;
+    public double StartMilliseconds { get; set; }
+    private double elapsedTime;
     private double startTime;
 
     public double ElapsedTime
     {
-      get { return remainTime; }
+      get { return elapsedTime; }
       private set
       {
-        remainTime = value;
+        elapsedTime = value;
         OnPropertyChanged();
       }
     }
@@ -39,7 +39,7 @@ namespace GaltaRo.Shared
       // Stopping first makes sure only one timer is feeding Tick at a time.
       if (timer != null) StopUpdating();
 
-      startTime = StartSeconds;
+      startTime = StartMilliseconds;
       ElapsedTime = 0;
       StartDateTime = DateTime.Now;
 
@@ -61,7 +61,7 @@ namespace GaltaRo.Shared
     public void Tick()
     {
       var diff = (DateTime.Now - StartDateTime).TotalMilliseconds;
-      // Example: StartSeconds 0 and 2.5 s after start gives ElapsedTime 2500.
+      // Example: StartMilliseconds 0 and 2.5 s after start gives ElapsedTime 2500.
       ElapsedTime = startTime + diff;
       Ticked?.Invoke();
     }

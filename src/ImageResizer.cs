@@ -33,14 +33,14 @@ namespace GaltaRo.Shared
         return null;
       }
 
-      float oldHeight = 0;
+      float newHeight = 0;
       float newWidth = 0;
       float scale = 0;
 
       // The longer side is fitted: height for portrait, width otherwise.
       if (actualHeight > actualWidth)
       {
-        oldHeight = height;
+        newHeight = height;
         scale = actualHeight / height;
         newWidth = actualWidth / scale;
       }
@@ -48,7 +48,7 @@ namespace GaltaRo.Shared
       {
         newWidth = width;
         scale = actualWidth / width;
-        oldHeight = actualHeight / scale;
+        newHeight = actualHeight / scale;
       }
 
       stream = File.OpenRead(fileName);
@@ -66,7 +66,7 @@ namespace GaltaRo.Shared
 
       Matrix m = new Matrix();
       RectF src = new RectF(0, 0, oldImage.Width, oldImage.Height);
-      RectF dst = new RectF(0, 0, newWidth, oldHeight);
+      RectF dst = new RectF(0, 0, newWidth, newHeight);
       m.SetRectToRect(src, dst, Matrix.ScaleToFit.Center);
       float[] values = new float[9];
       m.GetValues(values);

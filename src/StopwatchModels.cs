@@ -130,7 +130,7 @@ namespace GaltaRo.Shared
 			// reopening the page resumes from it.
 			if (!started)
 			{
-				TimeElapsed = stopWatch.StartSeconds;
+				TimeElapsed = stopWatch.StartMilliseconds;
 			}
 		}
 
@@ -195,9 +195,9 @@ namespace GaltaRo.Shared
 
 				// reset temp elapsed time
 				TimeElapsed = 0;
-				// Reset also zeroes the model's StartSeconds, so the next Start counts from zero
+				// Reset also zeroes the model's StartMilliseconds, so the next Start counts from zero
 				// rather than from the stopped time.
-				stopWatch.StartSeconds = TimeElapsed;
+				stopWatch.StartMilliseconds = TimeElapsed;
 			}
 		}
 
@@ -214,18 +214,18 @@ namespace GaltaRo.Shared
 
 		/// <summary>
 		/// Executed based on the Started value.
-		/// Belongs to control on the right-side button. Stores elapsed second and stop at Stop. Runs the Timer and sets elapsed second at Start. 
+		/// Belongs to control on the right-side button. Stores elapsed time and stop at Stop. Runs the Timer and sets elapsed time at Start. 
 		/// </summary>
 		public void ExecuteRightCommand()
 		{
 			// if stop watch is running, stop it...
 			if (started)
 			{
-				// Stop first, then store the shown time as StartSeconds; this stored value is what
+				// Stop first, then store the shown time as StartMilliseconds; this stored value is what
 				// the constructor shows after the page is reopened.
 				stopWatch.StopUpdating();
-				// ... and store elapsed second
-				stopWatch.StartSeconds = TimeElapsed;
+				// ... and store elapsed time
+				stopWatch.StartMilliseconds = TimeElapsed;
 			}
 			else
 			{
