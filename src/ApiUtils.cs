@@ -28,10 +28,10 @@ namespace GaltaRo.Shared
             
             if (binary)
             {
-                var hash = request.RequestUri.Query;
+                var query = request.RequestUri.Query;
                 // Substring(1) drops the leading "?". With an empty query this throws, so binary
                 // calls need at least one query value.
-                request.Headers.Add(Keys.HashHeader, EncryptApiKey(Keys.ApiKey, hash.Substring(1)));
+                request.Headers.Add(Keys.HashHeader, EncryptApiKey(Keys.ApiKey, query.Substring(1)));
 
                 request.Headers.Add(Keys.PublicHeader, keyCode);
                 var bytes = (byte[])payload;
@@ -42,7 +42,6 @@ namespace GaltaRo.Shared
                 // An empty body is replaced by "test=test" so there is always something to sign
                 // and send. The signature covers exactly the text that is sent.
                 var data = string.IsNullOrEmpty((string)payload) ? "test=test" : (string)payload;
-                var hash = System.Net.WebUtility.UrlEncode(data);
                 request.Headers.Add(Keys.HashHeader, EncryptApiKey(Keys.ApiKey, data));
 
                 request.Headers.Add(Keys.PublicHeader, keyCode);

@@ -333,7 +333,7 @@ namespace GaltaRo.Shared
                                     // The id is the value of the first property of data, whatever
                                     // its name, so this depends on the order of properties in the
                                     // response. For example, data {"id": 57} gives 57.
-                                    var foto_id = (int)((JToken)((JProperty)((JObject)dataObject.data).First).Value as JValue);
+                                    var foto_id = (int)(((JProperty)((JObject)dataObject.data).First).Value as JValue);
                                     teamPhoto.PhotoId = foto_id;
                                     teamPhoto.ActivityId = activityid;
 

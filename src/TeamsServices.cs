@@ -84,8 +84,6 @@ namespace GaltaRo.Shared
             // expiry is only recorded in the settings.
             if (responseobject.status == ErrorCodes.OK || responseobject.status == ErrorCodes.EXPIRED)
             {
-                Team conversationcollection = null;
-
                 var data = responseobject.data;
                 
                 // The id is taken from whatever property comes first in the data object, whatever
@@ -93,8 +91,6 @@ namespace GaltaRo.Shared
                 // string) gives TeamId 12. The name and activity id are copied from the arguments,
                 // not from the response.
                 var team = new Team {TeamId = Convert.ToInt32(((((JObject)data).First as JProperty).Value as JValue).Value), ActivityId = activityId, Name = teamName};
-
-                conversationcollection = team;
 
                 //daily license confirmation
                 if (responseobject.status == ErrorCodes.EXPIRED)
@@ -106,7 +102,7 @@ namespace GaltaRo.Shared
                     Settings.Instance.Save();
                 }
 
-                return conversationcollection;
+                return team;
             }
 
             // Any status other than OK or EXPIRED lands here. The data is read as an object
@@ -204,7 +200,7 @@ namespace GaltaRo.Shared
 
             if (responseobject.status == ErrorCodes.OK || responseobject.status == ErrorCodes.EXPIRED)
             {
-                Collection<Team> conversationcollection = new Collection<Team>();
+                Collection<Team> teams = new Collection<Team>();
 
                 var data = responseobject.data;
                 
@@ -239,7 +235,7 @@ namespace GaltaRo.Shared
                         var teamname = (string) teamvalues.GetValue("team_naam");
                         var fotoId = (int) teamvalues.GetValue("foto_id");
 
-                        conversationcollection.Add(new Team()
+                        teams.Add(new Team()
                         {
                             ActivityId = activityid,
                                 Name = teamname,
@@ -262,8 +258,8 @@ namespace GaltaRo.Shared
                 
                 // The cached list is replaced even when it is empty. This is the only place in the
                 // class that writes it.
-                Teams = conversationcollection;
-                return conversationcollection;
+                Teams = teams;
+                return teams;
             }
 
             dynamic error = (responseobject.data as JObject).GetValue("errorcode");
@@ -428,7 +424,7 @@ namespace GaltaRo.Shared
 
             if (responseobject.status == ErrorCodes.OK || responseobject.status == ErrorCodes.EXPIRED)
             {
-                Location conversationcollection = null;
+                Location location = null;
 
                 var data = responseobject.data;
                 
@@ -448,9 +444,9 @@ namespace GaltaRo.Shared
                 {
                     // Every element overwrites the result, so only the last coordinate in the
                     // array is returned. An empty array returns null.
-                    foreach (var team2 in (IEnumerable) data)
+                    foreach (var token in (IEnumerable) data)
                     {
-                        var coordinaat = (JObject) team2;
+                        var coordinaat = (JObject) token;
 
                         // A number is taken as it is; text is parsed with the same "en" culture
                         // the coordinates are sent in, whatever the phone's locale.
@@ -459,7 +455,7 @@ namespace GaltaRo.Shared
 
                         // The timestamp is the local time the response was read, not a time
                         // supplied by the service.
-                        conversationcollection = new Location
+                        location = new Location
                             {Longitude = longitude, Latitude = lat, Timestamp = DateTime.Now};
                     }
                 }
@@ -472,7 +468,7 @@ namespace GaltaRo.Shared
                     Settings.Instance.Save();
                 }
 
-                return conversationcollection;
+                return location;
             }
 
             dynamic error = (responseobject.data as JObject).GetValue("errorcode");

@@ -165,7 +165,7 @@ namespace GaltaRo.Shared
                     {
                         if ((responseObject.data as JObject).TryGetValue("nodata", out JToken nodata))
                         {
-                            var bla = (nodata as JValue).Value;
+                            var value = (nodata as JValue).Value;
                         }
                     }
                     else
@@ -205,29 +205,29 @@ namespace GaltaRo.Shared
                     // All lookups are awaited one after another. Three clients with two teams each
                     // cost 3 photo calls, 3 team calls and 6 team-photo calls, 12 in all after the
                     // list request. A failure in any of them throws before Clients is replaced.
-                    foreach (Client client1 in tmp)
+                    foreach (Client customer in tmp)
                     {
-                        TeamPhoto foundMember = await PhotoAlbumServices.Instance.GetFoto(client1.Photo.PhotoId,PHOTO_RESOLUTION.LoRes);
+                        TeamPhoto clientPhoto = await PhotoAlbumServices.Instance.GetFoto(customer.Photo.PhotoId,PHOTO_RESOLUTION.LoRes);
                         // If no photo is found, the placeholder TeamPhoto holding only PhotoId is
                         // kept.
-                        if (foundMember != null)
+                        if (clientPhoto != null)
                         {
                             // The loaded photo is tagged with the client's name and activity id.
-                            foundMember.TeamName = client1.Name;
-                            foundMember.TeamId = client1.ActivityId;
-                            client1.Photo = foundMember;
+                            clientPhoto.TeamName = customer.Name;
+                            clientPhoto.TeamId = customer.ActivityId;
+                            customer.Photo = clientPhoto;
                         }
-                        client1.Teams = await TeamsServices.Instance.GetTeamsByActivityId(client1.ActivityId);
+                        customer.Teams = await TeamsServices.Instance.GetTeamsByActivityId(customer.ActivityId);
                         // GetTeamsByActivityId must return a non-null collection, and every team
                         // in it must have a Photo.
-                        foreach(Team team in client1.Teams)
+                        foreach(Team team in customer.Teams)
                         {
-                            TeamPhoto foundItem = await PhotoAlbumServices.Instance.GetFoto(team.Photo.PhotoId, PHOTO_RESOLUTION.LoRes);
-                            if (foundItem != null)
+                            TeamPhoto teamPhoto = await PhotoAlbumServices.Instance.GetFoto(team.Photo.PhotoId, PHOTO_RESOLUTION.LoRes);
+                            if (teamPhoto != null)
                             {
-                                foundItem.TeamName = team.Name;
-                                foundItem.TeamId = team.ActivityId;
-                                team.Photo = foundItem;
+                                teamPhoto.TeamName = team.Name;
+                                teamPhoto.TeamId = team.ActivityId;
+                                team.Photo = teamPhoto;
                             }
                         }
                     }
@@ -374,7 +374,7 @@ namespace GaltaRo.Shared
                     {
                         if ((responseObject.data as JObject).TryGetValue("nodata", out JToken nodata))
                         {
-                            var bla = (nodata as JValue).Value;
+                            var value = (nodata as JValue).Value;
                         }
                     }
                     else
@@ -445,7 +445,7 @@ namespace GaltaRo.Shared
                     {
                         if ((responseObject.data as JObject).TryGetValue("nodata", out JToken nodata))
                         { 
-                            var bla = (nodata as JValue).Value;
+                            var value = (nodata as JValue).Value;
                         }
                     }
                     else
