@@ -139,9 +139,9 @@ namespace GaltaRo.Shared
 				ViewModel.MenuItems.Add (new MenuListItem () { Id = 0, Title = "Upload foto's", IconSource = "export", Cmd = new Command (async () => {
 					await OnUploadPhotos (false, true);
 				}) });
-				if (!((object)this is StopwatchPage) && Settings.Instance.User.IsSupervisor) {
+				if (!(this is StopwatchPage) && Settings.Instance.User.IsSupervisor) {
 					ViewModel.MenuItems.Add (new MenuListItem () { Id = 1, IconSource = "stopwatch", Title = "Stopwatch", Cmd = new Command (async () => {
-						if (!((object)this is StopwatchPage)) {
+						if (!(this is StopwatchPage)) {
 							await Navigation.PushAsync (new StopwatchPage ());
 						}
 					}) });
@@ -189,9 +189,9 @@ namespace GaltaRo.Shared
 			};
 
 			_toastLabel = new Label { TextColor = Colors.InfoToastTextColor, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
-			var ratingContent = new StackLayout ();
-			ratingContent.Children.Add (_toastLabel);
-			ratingContent.Padding = new Thickness (10, 10,10,10);
+			var toastContent = new StackLayout ();
+			toastContent.Children.Add (_toastLabel);
+			toastContent.Padding = new Thickness (10, 10,10,10);
 
 			_toast = new RelativeLayout
 			{
@@ -201,7 +201,7 @@ namespace GaltaRo.Shared
 				DismissToast();
 			};
 			_timer.AutoReset = false;
-			_toast.Children.Add(ratingContent,
+			_toast.Children.Add(toastContent,
 				Constraint.Constant(0),
 				Constraint.Constant(0),
 				Constraint.RelativeToParent((p) => p.Width),
@@ -224,9 +224,6 @@ namespace GaltaRo.Shared
 
 			var listTemplate = new DataTemplate(() =>
 				{
-					var stack2 = new StackLayout { Padding = new Thickness (0, 0, 0, 0) };
-
-
 					var text = new Label
 					{
 						TextColor = Colors.BarTextColor,
@@ -681,10 +678,10 @@ namespace GaltaRo.Shared
 					Console.Out.WriteLine(f);
 					File.Delete(f);
 				}
-				var f2 = Path.Combine (Keys.BasePath, "galtaro");
-				if (Directory.Exists (f2)) {
+				var galtaroFolder = Path.Combine (Keys.BasePath, "galtaro");
+				if (Directory.Exists (galtaroFolder)) {
 					
-					foreach (string f in Directory.EnumerateFiles(f2)) {
+					foreach (string f in Directory.EnumerateFiles(galtaroFolder)) {
 						Console.Out.WriteLine(f);
 						File.Delete(f);
 					}

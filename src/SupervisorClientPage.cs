@@ -122,7 +122,7 @@ namespace GaltaRo.Shared
 			};
 			photoButton.SetBinding (Button.IsVisibleProperty, "IsNotExpired");
 
-			var takePhotoButton = new Button {
+			var albumPhotoButton = new Button {
 				Text = "Kies foto uit album",
 				HeightRequest = 55,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -132,7 +132,7 @@ namespace GaltaRo.Shared
 				FontSize = 18,
 				Command = ViewModel.GetEventPhotoFromAlbumCommand
 			};
-			takePhotoButton.SetBinding (Button.IsVisibleProperty, "IsNotExpired");
+			albumPhotoButton.SetBinding (Button.IsVisibleProperty, "IsNotExpired");
 
 			var reOpenButton = new Button {
 				Text = "Her-openen",
@@ -167,7 +167,7 @@ namespace GaltaRo.Shared
 				Children = {
 					teamsButton,
 					photoButton,
-					takePhotoButton,
+					albumPhotoButton,
 					photoGalleryButton,
 					reOpenButton
 				}
