@@ -10,7 +10,7 @@ using Xunit;
 namespace GaltaRo.Tests
 {
     /// <summary>
-    /// Jobs 1-3 and 15: start, sign in, sign out, MainPage.
+    /// Start, sign in, sign out, MainPage.
     /// </summary>
     public class AccountTests
     {

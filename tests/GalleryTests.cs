@@ -13,7 +13,7 @@ using Xunit;
 namespace GaltaRo.Tests
 {
     /// <summary>
-    /// Jobs 8-10: the photo gallery, a photo's detail and reporting it.
+    /// The photo gallery, a photo's detail and reporting it.
     /// </summary>
     public class GalleryTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace GaltaRo.Tests
 {
     /// <summary>
-    /// Job 4 (upload photos) and job 5 (stopwatch), from the menu.
+    /// Upload photos and the stopwatch, from the menu.
     /// </summary>
     public class MenuTests
     {

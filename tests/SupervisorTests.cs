@@ -14,7 +14,7 @@ using Xunit;
 namespace GaltaRo.Tests
 {
     /// <summary>
-    /// Jobs 11-14: a supervisor's clients of today, a client's page, its teams and activity.
+    /// A supervisor's clients of today, a client's page, its teams and activity.
     /// </summary>
     public class SupervisorTests
     {

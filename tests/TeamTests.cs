@@ -12,7 +12,7 @@ using Xunit;
 namespace GaltaRo.Tests
 {
     /// <summary>
-    /// Jobs 6 and 7: a team member chooses a team and uses the team page.
+    /// A team member chooses a team and uses the team page.
     /// </summary>
     public class TeamTests
     {
